@@ -53,6 +53,39 @@ namespace FastBuy
 
         void Awake() { Instance = this; }
 
+        /// <summary>
+        /// Settles the pending order, then repeats Step while the buy key is held and the player
+        /// still looks at the vendor.
+        /// </summary>
+        void Update()
+        {
+            float now = Time.unscaledTime;
+            // Nothing else happens until the last order is settled, even after the press ended, so
+            // Bought counts it.
+            if (_pending && !Settle(now)) return;
+            if (!_holding) return;
+
+            var buy = BuyAction();
+            var holding = _player != null ? _player.GetComponent<PlayerHolding>() : null;
+            if (buy == null || !buy.IsPressed() || holding == null || GameFields.Hovered(holding) != _vendor)
+            {
+                _holding = false;
+                return;
+            }
+            if (now < _nextStep) return;
+            if (!Step())
+            {
+                _holding = false;
+                return;
+            }
+
+            // The rate goes linearly from StartRate to MaxRate over RampTime seconds from the
+            // first repeat. Example: StartRate 2, MaxRate 10, RampTime 2, one second in: the next
+            // step comes 1/6 s later.
+            float ramp = RampTime.Value > 0f ? (now - _repeatStart) / RampTime.Value : 1f;
+            _nextStep = now + 1f / Mathf.Lerp(StartRate.Value, MaxRate.Value, ramp);
+        }
+
         /// <summary>Called before the game sees a purchase packet. False lets it through untouched.</summary>
         public bool OnInteract(BaitPurchasable vendor, Player player)
         {
