@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FastBuy;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
