@@ -32,10 +32,12 @@ namespace FastBuy
     static class PurchasableHoverPatch
     {
         /// <summary>
-        /// Runs before the original Hover, which then shows the extended hover string.
+        /// Runs before the original Hover, which then shows the extended hover string. The
+        /// Postfix puts the game's own string back, so the hint is not added again on every Hover.
         /// </summary>
-        static void Prefix(Purchasable __instance)
+        static void Prefix(Purchasable __instance, out string __state)
         {
+            __state = null;
             try
             {
                 var vendor = __instance as BaitPurchasable;
@@ -43,9 +45,17 @@ namespace FastBuy
 
                 var hint = FastBuyer.Instance.HintFor(vendor);
                 if (!string.IsNullOrEmpty(hint))
-                    GameFields.HoverString(__instance) = GameFields.HoverString(__instance) + "\n" + hint;
+                {
+                    __state = GameFields.HoverString(__instance) ?? "";
+                    GameFields.HoverString(__instance) = __state + "\n" + hint;
+                }
             }
             catch (Exception e) { Plugin.Log.LogWarning("Could not add the FastBuy hint: " + e.Message); }
+        }
+
+        static void Postfix(Purchasable __instance, string __state)
+        {
+            if (__state != null) GameFields.HoverString(__instance) = __state;
         }
     }
 

@@ -7,9 +7,12 @@ public class HintTests
     [Fact]
     public void APaidVendorShowsTheBulkKeyAndAmountOnce()
     {
-        Host.Start(500, 45);
+        var vendor = Host.Start(500, 45);
         UnityEngine.Time.Run(3);
         Assert.EndsWith(Hint + "10", Purchasable.HoverText);
+        Assert.Equal(1, Host.Count(Purchasable.HoverText, "\n"));
+        // Hover again without the game rebuilding its string: the hint still shows once.
+        vendor.Hover();
         Assert.Equal(1, Host.Count(Purchasable.HoverText, "\n"));
         Host.Buyer.BulkAmount.Value = 0;
         UnityEngine.Time.Run(1);
