@@ -1,5 +1,4 @@
 using BepInEx.Configuration;
-using FishNet.Object;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

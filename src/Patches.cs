@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using HarmonyLib;
-using UnityEngine;
 
 namespace FastBuy
 {
